@@ -1,0 +1,5 @@
+public class node_distance
+{
+    public int id;
+    public float distance;
+}
