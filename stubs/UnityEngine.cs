@@ -85,8 +85,8 @@ namespace UnityEngine
             all.Add(this);
         }
 
-        internal override bool alive { get { return !destroyed && (transform.parent == null || transform.parent.gameObject.alive); } }
-        internal bool active { get { return activeSelf && (transform.parent == null || transform.parent.gameObject.active); } }
+        internal override bool alive { get { return !destroyed && ((object)transform.parent == null || transform.parent.gameObject.alive); } }
+        internal bool active { get { return activeSelf && ((object)transform.parent == null || transform.parent.gameObject.active); } }
 
         public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
 
