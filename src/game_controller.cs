@@ -434,11 +434,12 @@ public class game_controller : MonoBehaviour
 
         MakeConnections();
 
-        // A disconnected graph rebuilds the level from scratch. Reset then returns here, and this
-        // call also goes on to DistributeCoins and calculateGenus over the rebuilt node list.
+        // A disconnected graph rebuilds the level from scratch; Reset shuffles and draws the new
+        // level itself, so this call stops here.
         if (!WalkGraph())
         {
             Reset();
+            return;
         }
             
 
