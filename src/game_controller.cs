@@ -266,8 +266,7 @@ public class game_controller : MonoBehaviour
     /// </summary>
     bool checkhit(Vector2 pos)
     {
-        Vector2 worldPos;
-        worldPos = Camera.main.ScreenToWorldPoint(pos);
+        Vector2 worldPos = Camera.main.ScreenToWorldPoint(pos);
         RaycastHit2D hit = Physics2D.Raycast(worldPos, Vector2.zero);
         if (hit)
         {
@@ -280,8 +279,7 @@ public class game_controller : MonoBehaviour
     void checkhitgive(Vector2 pos)
     {
         // setup a ray to cast at the object
-        Vector2 worldPos;
-        worldPos = Camera.main.ScreenToWorldPoint(pos); 
+        Vector2 worldPos = Camera.main.ScreenToWorldPoint(pos); 
         RaycastHit2D hit = Physics2D.Raycast(worldPos, Vector2.zero );
         // did the raycast hit anyone?
         if (hit)
@@ -298,8 +296,7 @@ public class game_controller : MonoBehaviour
     void checkhitget(Vector2 pos)
     {
         // setup a ray to cast at the object
-        Vector2 worldPos;
-        worldPos = Camera.main.ScreenToWorldPoint(pos); 
+        Vector2 worldPos = Camera.main.ScreenToWorldPoint(pos); 
         RaycastHit2D hit = Physics2D.Raycast(worldPos, Vector2.zero );
         // did the raycast hit anyone?
         if (hit)
@@ -395,10 +392,10 @@ public class game_controller : MonoBehaviour
 
             }
 
-            float x__ = (float)x-((float)GameSettings.GlobalGameSettings.spawn_grid_width/2f);
-            float y__ = (float)y-((float)GameSettings.GlobalGameSettings.spawn_grid_height/2f);
+            float world_x = x-GameSettings.GlobalGameSettings.spawn_grid_width/2f;
+            float world_y = y-GameSettings.GlobalGameSettings.spawn_grid_height/2f;
 
-            GameObject new_node = Instantiate(node_prefab, new Vector2(x__, y__), Quaternion.identity, gameObject.transform);
+            GameObject new_node = Instantiate(node_prefab, new Vector2(world_x, world_y), Quaternion.identity, gameObject.transform);
             new_node.GetComponent<node_controller>().create(i, 0, GameSettings.GlobalGameSettings.max_weight);
             nodes.Add(new_node);
             spawnGrid[x,y] = 0;
@@ -514,8 +511,7 @@ public class game_controller : MonoBehaviour
             if (src_id == -1)
                 break;
 
-            List<node_distance> nearest = new List<node_distance>();
-            nearest = GetNodesInRange(nodes[src_id]);
+            List<node_distance> nearest = GetNodesInRange(nodes[src_id]);
             
             for (int i = 0; i < nearest.Count; i++)
             {
@@ -617,9 +613,9 @@ public class game_controller : MonoBehaviour
 			}
 		}
 
-		int faces = edges.Count;
+		int edge_count = edges.Count;
 
-        GameSettings.GlobalGameSettings.genus = faces - vertices + 1;
+        GameSettings.GlobalGameSettings.genus = edge_count - vertices + 1;
 
         return GameSettings.GlobalGameSettings.genus;
     }
@@ -659,14 +655,13 @@ public class game_controller : MonoBehaviour
 
     public List<node_distance> GetNodesInRange(GameObject src_node)
     {
-        List<node_distance> nearby_nodes = new List<node_distance>();;
+        List<node_distance> nearby_nodes = new List<node_distance>();
 
         for (int i = 0; i < nodes.Count; i++)
         {
             Vector2 d = nodes[i].transform.position - src_node.transform.position;
 
-            node_distance delta;
-            delta = new node_distance();
+            node_distance delta = new node_distance();
 
             delta.id = i;
             delta.distance = d.magnitude;
