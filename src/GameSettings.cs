@@ -71,13 +71,13 @@ public class GameSettings : MonoBehaviour
     {
         AudioManager.Instance.playClick();
         // Difficulty is stepped and clamped to the entries of diff_str, here 0..3.
-        Difficulty = Mathf.Clamp(Difficulty+=1, 0, diff_str.Count-1);
+        Difficulty = Mathf.Clamp(Difficulty+1, 0, diff_str.Count-1);
         ConfigureGame();
     }
     public void DecreaseDifficulty()
     {
         AudioManager.Instance.playClick();
-        Difficulty = Mathf.Clamp(Difficulty-=1, 0, diff_str.Count-1);
+        Difficulty = Mathf.Clamp(Difficulty-1, 0, diff_str.Count-1);
         ConfigureGame();
     }
 
@@ -85,13 +85,13 @@ public class GameSettings : MonoBehaviour
     {
         AudioManager.Instance.playClick();
         // Mode is clamped in the same way to mode_str, here 0 classic and 1 weighted.
-        Mode = Mathf.Clamp(Mode+=1, 0, mode_str.Count-1);
+        Mode = Mathf.Clamp(Mode+1, 0, mode_str.Count-1);
         ConfigureGame();
     }
     public void PrevGameMode()
     {
         AudioManager.Instance.playClick();
-        Mode = Mathf.Clamp(Mode-=1, 0, mode_str.Count-1);
+        Mode = Mathf.Clamp(Mode-1, 0, mode_str.Count-1);
         ConfigureGame();
     }
 
@@ -107,7 +107,7 @@ public class GameSettings : MonoBehaviour
             // Classic mode keeps all weights at 1; weighted mode takes WEIGHTS[Difficulty] as the
             // maximum.
             max_weight = 1;
-            max_undos = (int)Mathf.Pow(2,(float)Difficulty);
+            max_undos = (int)Mathf.Pow(2,Difficulty);
 
         if (Mode >=1)
         {

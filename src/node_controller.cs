@@ -127,13 +127,13 @@ public class node_controller : MonoBehaviour
     /// </summary>
     public void SetJointsToAvg()
     {
-        float avg = 0;
+        float sum = 0;
         for (int i = 0; i < joints.Count; i++)
         {
-            avg += joints[i].distance;
+            sum += joints[i].distance;
         }
 
-        float avg_d = avg/joints.Count;
+        float avg_d = sum/joints.Count;
 
 
         for (int i = 0; i < joints.Count; i++)
