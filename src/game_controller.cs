@@ -184,9 +184,8 @@ public class game_controller : MonoBehaviour
 
         updateScore();
 
-        // Out of moves: reaching mixup_count without clearing debt shows the lose banner. This
-        // test comes before the win test, so a clearing move that is also the last allowed one
-        // never counts as a win here.
+        // Out of moves: reaching mixup_count without clearing debt shows the lose banner; a
+        // clearing last move goes on to the win test below.
         if (num_moves>=mixup_count && !complete)
         {
             winlose = 0;
@@ -326,8 +325,7 @@ public class game_controller : MonoBehaviour
 
 
 	/// <summary>
-	/// An undo applies the opposite action to the same node, without sound, and gives the move back
-	/// to the budget.
+	/// An undo applies the opposite action to the same node and gives the move back to the budget.
 	/// </summary>
 	public void Undo()
 	{
