@@ -8,11 +8,11 @@ using Xunit;
 // The scene is static, as in Unity: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class GameTests
 {
     readonly StringWriter played = new StringWriter();
 
-    public JobTests()
+    public GameTests()
     {
         Console.SetOut(played);
         UnityEngine.Random.InitState(1);
